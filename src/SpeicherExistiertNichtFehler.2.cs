@@ -1,0 +1,14 @@
+using System;
+using IntraSell_DLL;
+using MySql.Data.MySqlClient;
+
+namespace Registrierkassa
+{
+    [Serializable]
+    class SpeicherExistiertNichtFehler: Exception
+    {
+        public SpeicherExistiertNichtFehler() : base()
+        {
+        }
+    }
+}
