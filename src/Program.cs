@@ -7,6 +7,8 @@ using Registrierkassa.Forms;
 using System;
 using System.Windows.Forms;
 
+[assembly: log4net.Config.XmlConfigurator(Watch = true)]
+
 namespace Registrierkassa
 {
     internal static class Program

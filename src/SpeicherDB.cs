@@ -1,7 +1,7 @@
 namespace Registrierkassa {
     using log4net;
     using MySql.Data.MySqlClient;
-    using Registrierkassa.Model;
+    using Model;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
@@ -23,7 +23,7 @@ namespace Registrierkassa {
 
         public SpeicherDB()
         {            
-            connectionString = Registrierkassa.Properties.Settings.Default.RegKassaConnectionString;
+            connectionString = Properties.Settings.Default.RegKassaConnectionString;
         }
 
         /// <summary>
@@ -602,8 +602,8 @@ namespace Registrierkassa {
         public bool Sichern(string filename) {
             Process pr = new Process {
                 StartInfo = new ProcessStartInfo {
-                    FileName = Registrierkassa.Properties.Settings.Default.SichernExe,
-                    Arguments = Registrierkassa.Properties.Settings.Default.SichernOptionen,
+                    FileName = Properties.Settings.Default.SichernExe,
+                    Arguments = Properties.Settings.Default.SichernOptionen,
                     UseShellExecute = false, //if true then string Command must include path to executable 
                     RedirectStandardOutput = true,
                     CreateNoWindow = true
@@ -664,8 +664,8 @@ namespace Registrierkassa {
         private void SQLImport(string dateiname, string datenbank) {
             Process pr = new Process {
                 StartInfo = new ProcessStartInfo {
-                    FileName = Registrierkassa.Properties.Settings.Default.SichernExe.Replace("mysqldump.exe", "mysql.exe"),
-                    Arguments = Registrierkassa.Properties.Settings.Default.SichernOptionen.Replace(databasename, datenbank),
+                    FileName = Properties.Settings.Default.SichernExe.Replace("mysqldump.exe", "mysql.exe"),
+                    Arguments = Properties.Settings.Default.SichernOptionen.Replace(databasename, datenbank),
                     UseShellExecute = false, //if true then string Command must include path to executable 
                     RedirectStandardInput = true,
                     RedirectStandardOutput = true,

@@ -1,5 +1,5 @@
 /*
- * Signs receipt text through a remote HTTPS signing service. Signiere Base64-encodes the text,
+ * Signs receipt text through the HTTPS signing service named by the setting ZertifikatAnbieterUrl. Signiere Base64-encodes the text,
  * posts it with a password as a JSON body and returns the whole response body unparsed as the
  * signature value. Every failure along the way is logged and rethrown as VerbindungsFehler, which
  * the register treats as a failed signing device and answers by queuing the receipt for later
@@ -21,8 +21,6 @@ namespace Registrierkassa
 
         static ILog logger = LogManager.GetLogger("Zertifikatdienst");
 
-        private static string ZERTIFIKAT_ANBIETER_URL = "https://hs-abnahme.a-trust.at/RegistrierkasseMobile/v1/<BENUTZER>/Sign";
-
         private static string passwort = "<PASSWORT>";
 
         Beleg beleg;
@@ -35,7 +33,7 @@ namespace Registrierkassa
         public string Signiere(string TextZuSignieren)
         {
             logger.Debug($"Signiere {TextZuSignieren}");
-            string URL = ZERTIFIKAT_ANBIETER_URL;
+            string URL = Properties.Settings.Default.ZertifikatAnbieterUrl;
 
             // The text to sign is Base64-encoded before it goes into the JSON string, so its own
             // characters never reach the JSON unescaped.

@@ -1,4 +1,5 @@
 using System;
+using Registrierkassa.Signatur;
 
 namespace Registrierkassa.DemoCashBox
 {

@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Starts the register's window as its users run it: working directory = the program's folder,
+# Austrian culture, the host's data folder from INTRASELL_NET; under Xvfb where there is no display.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+dotnet build src/Registrierkassa.csproj -nologo -v q >/dev/null
+export LANG=de_AT.UTF-8 INTRASELL_NET=${INTRASELL_NET:-$HOME/IntraSell_Net}
+export PATH="$(pwd)/out/RegKP:$PATH"
+cd src/bin/Debug/net48
+if [ -z "${DISPLAY:-}" ]; then exec xvfb-run -a -s "-screen 0 1024x800x24" mono Registrierkassa.exe; fi
+exec mono Registrierkassa.exe
