@@ -626,17 +626,17 @@ namespace Registrierkassa {
             RunSql("CREATE DATABASE intrasell_daten_2 ");
             logger.Info("Datenbank intrasell_daten_2 erstellt");
 
-            SQLImport(pfad + "\\intrasell_daten_2.sql", "intrasell_daten_2");
+            SQLImport(Path.Combine(pfad, "intrasell_daten_2.sql"), "intrasell_daten_2");
             logger.Info("intrasell_daten_2.sql importiert");
 
-            SQLImport(pfad + "\\kassa.sql", databasename);
+            SQLImport(Path.Combine(pfad, "kassa.sql"), databasename);
             logger.Info("kassa.sql importiert");
 
-            string ersetztPfad = "C:\\IntraSell_Net_Replaced";
+            string ersetztPfad = IntraSell_DLL.ClassSettings.GetDataPath() + "_Replaced";
             while (Directory.Exists(ersetztPfad)) {
                 ersetztPfad += "_";
             }
-            string zielPfad = "C:\\IntraSell_Net";
+            string zielPfad = IntraSell_DLL.ClassSettings.GetDataPath();
             Directory.Move(zielPfad, ersetztPfad);
             Directory.Move(pfad, zielPfad);
 

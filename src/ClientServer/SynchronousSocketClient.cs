@@ -121,7 +121,8 @@ namespace Registrierkassa.ClientServer
 
             // Data buffer for incoming data.
             byte[] bytes = new Byte[1024];
-            IPHostEntry ipHostInfo = Dns.Resolve(Dns.GetHostName());
+            // Listens on the address of the server name that the clients are given (ZertifikatdienstServerName).
+            IPHostEntry ipHostInfo = Dns.Resolve(Properties.Settings.Default.ZertifikatdienstServerName);
             IPAddress ipAddress = ipHostInfo.AddressList[0];
             IPEndPoint localEndPoint = new IPEndPoint(ipAddress, 11000);
 

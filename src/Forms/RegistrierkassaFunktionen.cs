@@ -310,7 +310,7 @@ namespace Registrierkassa.Forms
                 DialogResult selectFolder = fd.ShowDialog();
                 if (!String.IsNullOrWhiteSpace(fd.SelectedPath))
                 {
-                    string dep_path = fd.SelectedPath + "\\DEP_" + kassa.GetKassenidentifikationsnummer() + "_" + DateTime.Now.ToString().Replace(":", "_").Replace(".", "_") + ".dep";
+                    string dep_path = Path.Combine(fd.SelectedPath, "DEP_" + kassa.GetKassenidentifikationsnummer() + "_" + DateTime.Now.ToString().Replace(":", "_").Replace(".", "_") + ".dep");
                     kassa.ExportiereDEP(dep_path);
                     MessageBox.Show(String.Format("DEP wurde erfolgreich exportiert. Pfad {0}.", dep_path), "DEP wurde exportiert");
                 }
@@ -360,7 +360,7 @@ namespace Registrierkassa.Forms
                 DialogResult selectFolder = fd.ShowDialog();
                 if (!String.IsNullOrWhiteSpace(fd.SelectedPath))
                 {
-                    string sicherung_path = fd.SelectedPath + "\\REGKASSA_" + kassa.GetKassenidentifikationsnummer() + "_" + DateTime.Now.ToString().Replace(":", "_").Replace(".", "_") + ".sql";
+                    string sicherung_path = Path.Combine(fd.SelectedPath, "REGKASSA_" + kassa.GetKassenidentifikationsnummer() + "_" + DateTime.Now.ToString().Replace(":", "_").Replace(".", "_") + ".sql");
                     kassa.QuartalSicherung(sicherung_path);
                     MessageBox.Show(String.Format("Sicherung wurde erfolgreich exportiert. Pfad {0}.", sicherung_path), "Sicherung exportiert");
                 }
@@ -492,6 +492,14 @@ namespace Registrierkassa.Forms
 
         private void regKPInfoToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            try
+            {
+                textBoxAusgabe.Text = ZertifikatdienstSecureCardRegKP.executeCMD_Info();
+            }
+            catch (Exception ex)
+            {
+                ShowException(ex);
+            }
         }
 
         private void buttonWiederherstellen_Click(object sender, EventArgs e)
@@ -503,7 +511,7 @@ namespace Registrierkassa.Forms
                 if (!String.IsNullOrWhiteSpace(fn.FileName))
                 {
                     string wiederherstellungs_path = fn.FileName;
-                    string wiederherstellungs_path_decomp = "c:\\IntraSell_Net_restore";
+                    string wiederherstellungs_path_decomp = ClassSettings.GetDataPath() + "_restore";
 
                     Zip.DecompressToDirectory(wiederherstellungs_path, wiederherstellungs_path_decomp, handler);
 

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the host ERP's IntraSell_DLL.dll: only ClassSettings, the members the register calls.
  * The host keeps its data in one folder (on Windows C:\IntraSell_Net); here the environment variable
- * INTRASELL_NET names it. The host's settings are a plain file "settings.txt" in that folder, one
+ * INTRASELL_NET names it, else ~/IntraSell_Net. The host's settings are a plain file "settings.txt" in that folder, one
  * "Name=Wert" a line.
  */
 using System;
@@ -18,7 +18,9 @@ namespace IntraSell_DLL
         public static string GetDataPath()
         {
             string pfad = Environment.GetEnvironmentVariable("INTRASELL_NET");
-            return String.IsNullOrEmpty(pfad) ? "C:\\IntraSell_Net" : pfad.TrimEnd('/', '\\');
+            if (String.IsNullOrEmpty(pfad))
+                pfad = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "IntraSell_Net");
+            return pfad.TrimEnd('/', '\\');
         }
 
         private static string Datei()
