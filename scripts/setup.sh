@@ -40,6 +40,7 @@ RegKassaConnectionString=server=127.0.0.1;user id=$DBUSER;password=$DBPASS;persi
 SichernExe=$ROOT/stubs/mysqldump.exe
 SichernOptionen=--user=$DBUSER --password=$DBPASS kassa
 Zertifikatdienst=${ZERTIFIKATDIENST:-ZertifikatdienstSecureCard}
+QRSize=1x
 ZertifikatdienstServerName=localhost
 ZertifikatdienstServerAutoStart=False
 ZertifikatAnbieterUrl=http://127.0.0.1:8089/RegistrierkasseMobile/v1/test/Sign

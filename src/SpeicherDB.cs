@@ -534,7 +534,7 @@ namespace Registrierkassa {
                     "Values(@BelegNummer, @Datum, @Fehlermeldung);", connection);
                 cmd.Parameters.Add(new MySqlParameter("BelegNummer", beleg.FortlaufendeNummer));
                 cmd.Parameters.Add(new MySqlParameter("Datum", DateTime.Now));
-                cmd.Parameters.Add(new MySqlParameter("Fehlermeldung", fehlermeldung));
+                cmd.Parameters.Add(new MySqlParameter("Fehlermeldung", fehlermeldung.Length > 2000 ? fehlermeldung.Substring(0, 2000) : fehlermeldung)); // Spalte VARCHAR(2000)
                 cmd.Transaction = connection.BeginTransaction();
                 cmd.ExecuteNonQuery();
                 cmd.Transaction.Commit();
