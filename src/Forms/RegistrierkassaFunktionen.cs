@@ -441,7 +441,8 @@ namespace Registrierkassa.Forms
         private void OnServerCall(object sender, EventArgs e)
         {
             ServerCallEventArgs ev = (ServerCallEventArgs)e;
-            textBoxAusgabe.Text += ev.GetCall() + "\n";
+            // Raised on the server's thread: the text box is changed on the window's thread.
+            textBoxAusgabe.BeginInvoke((Action)(() => textBoxAusgabe.Text += ev.GetCall() + "\n"));
         }
 
         private void starteDummyServerToolStripMenuItem_Click(object sender, EventArgs e)
