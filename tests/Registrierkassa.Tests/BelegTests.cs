@@ -159,7 +159,8 @@ namespace Registrierkassa.Tests
 
             string datei = Path.Combine(Umgebung.Daten, "..", "DEP_TEST-1.dep");
             kassa.ExportiereDEP(datei);
-            Assert.Equal(dep.Substring(dep.IndexOf("Umsatz")), File.ReadAllText(datei).Substring(dep.IndexOf("Umsatz")).TrimEnd('\n', '\r') + Environment.NewLine);
+            string[] export = File.ReadAllLines(datei).Where(z => z.Length > 0).ToArray();
+            Assert.Equal(zeilen.Where((z, i) => i != 1), export.Where((z, i) => i != 1));
 
             string pruefung = kassa.PruefungDEP();
             Assert.StartsWith("Prüfung Datenerfassungsprotokoll", pruefung);
