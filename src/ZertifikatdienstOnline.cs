@@ -1,9 +1,9 @@
 /*
  * Signs receipt text through the HTTPS signing service named by the setting ZertifikatAnbieterUrl.
  * Signiere Base64-encodes the text, posts it with a password as a JSON body and returns the whole
- * response body unparsed as the signature value. Every failure along the way is logged and rethrown as VerbindungsFehler, which
- * the register treats as a failed signing device and answers by queuing the receipt for later
- * signing.
+ * response body unparsed as the signature value. Every failure along the way is logged and rethrown
+ * as VerbindungsFehler, which the register treats as a failed signing device and answers by queuing
+ * the receipt for later signing.
  */
 using Registrierkassa.Model;
 using Registrierkassa.Signatur;
