@@ -22,6 +22,8 @@ explicit_defaults_for_timestamp=OFF
 CNF
 if ! mariadb-admin ping >/dev/null 2>&1; then
   service mariadb start >/dev/null
+elif [ "$(mariadb -N -e 'SELECT @@lower_case_table_names')" != 1 ]; then
+  service mariadb restart >/dev/null  # started by the package before the options were laid
 fi
 mariadb <<SQL
 CREATE USER IF NOT EXISTS '$DBUSER'@'localhost' IDENTIFIED BY '$DBPASS';
