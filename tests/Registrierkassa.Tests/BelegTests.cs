@@ -93,6 +93,22 @@ namespace Registrierkassa.Tests
         }
 
         [Fact]
+        public void QRCodeNurMitSignaturUndVierzehnTokens()
+        {
+            var kassa = new Registrierkassa();
+            var beleg = new Beleg { FortlaufendeNummer = 77 };
+            Assert.Throws<RegistrierKasseFehler>(() => kassa.GeneriereBarcodeParagraph10(beleg));
+            beleg.SignaturwertUnsigniert = "_R1-AT1_TEST-1_77_2026-01-01T00:00:00_0,00_0,00_0,00_0,00_0,00_AAAAAAAAAAA=_12d687_BBBBBBBBBBB=";
+            beleg.Signaturwert = "kurz";
+            Assert.Throws<RegistrierKasseFehler>(() => kassa.GeneriereBarcodeParagraph10(beleg));
+
+            beleg.Signaturwert = new string('S', 344);
+            Assert.Equal(beleg.SignaturwertUnsigniert + "_" + beleg.Signaturwert, kassa.GeneriereBarcodeParagraph10(beleg));
+            beleg.SignaturwertUnsigniert = beleg.SignaturwertUnsigniert.Replace("TEST-1", "TEST_1");
+            Assert.Equal(beleg.SignaturwertUnsigniert, kassa.GeneriereBarcodeParagraph10(beleg));
+        }
+
+        [Fact]
         public void UnsignierterBelegWirdMitDemNaechstenDruckNachsigniert()
         {
             var kassa = Umgebung.NeueKassa("ZertifikatdienstTestOnly");
