@@ -9,7 +9,7 @@ namespace Registrierkassa.Tests
     /// <summary>Das Hauptfenster unter Xvfb, wie es Program.Main öffnet.</summary>
     public class FensterTests
     {
-        private static RegistrierkassaFunktionen Oeffne(Dialoge dialoge)
+        private static RegistrierkassaFunktionen Oeffne()
         {
             var fenster = new RegistrierkassaFunktionen();
             fenster.Show();
@@ -28,7 +28,7 @@ namespace Registrierkassa.Tests
             Umgebung.Einstellung("Zertifikatdienst", "ZertifikatdienstSecureCard");
             Umgebung.LeereDatenbank(new Registrierkassa());
             using (var dialoge = new Dialoge())
-            using (var fenster = Oeffne(dialoge))
+            using (var fenster = Oeffne())
             {
                 Assert.Contains(dialoge.Texte, t => t.Contains("Die Kassa konnte erfolgreich Initialisiert werden"));
                 Assert.Equal("OFFLINE", Text(fenster, "labelStatus"));
@@ -49,7 +49,7 @@ namespace Registrierkassa.Tests
         {
             Umgebung.NeueKassa("ZertifikatdienstSecureCard", false);
             using (var dialoge = new Dialoge())
-            using (var fenster = Oeffne(dialoge))
+            using (var fenster = Oeffne())
             {
                 var kassa = (RegistrierkassaInterface)Dialoge.Feld(fenster, "kassa");
                 var aes = (TextBox)Dialoge.Feld(fenster, "textBoxAESPasswort");
@@ -77,7 +77,7 @@ namespace Registrierkassa.Tests
         {
             Umgebung.NeueKassa("ZertifikatdienstSecureCard");
             using (var dialoge = new Dialoge())
-            using (var fenster = Oeffne(dialoge))
+            using (var fenster = Oeffne())
             {
                 Dialoge.Klick(fenster, "buttonQRTest_Click");
                 Assert.NotNull(((PictureBox)Dialoge.Feld(fenster, "pictureBoxQRCode")).BackgroundImage);
