@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Installs what the register needs on Debian, starts MariaDB with the server options the given SQL
-# was written for, and lays this machine's host settings (the stand-in IntraSell_DLL reads them).
+# was written for, lays this machine's host settings (the stand-in IntraSell_DLL reads them) and,
+# standing in for the host, current dumps of its databases.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 ROOT=$(pwd)
@@ -37,6 +38,7 @@ SQL
 
 chmod +x stubs/mysqldump.exe stubs/mysql.exe
 mkdir -p "$DATA"
+if [ ! -f "$DATA/settings.txt" ]; then  # kept once laid: the Konfiguration screen writes it back
 cat > "$DATA/settings.txt" <<SET
 RegKassaConnectionString=server=127.0.0.1;user id=$DBUSER;password=$DBPASS;persistsecurityinfo=True;SslMode=None;
 SichernExe=$ROOT/stubs/mysqldump.exe
@@ -47,7 +49,9 @@ ZertifikatdienstServerName=localhost
 ZertifikatdienstServerAutoStart=False
 ZertifikatAnbieterUrl=http://127.0.0.1:8089/RegistrierkasseMobile/v1/test/Sign
 SET
-# The host keeps dumps of its database and of the register's in its data folder.
+fi
+# The host keeps current dumps of its database and of the register's in its data folder, which
+# "Sicherung erstellen" zips and "Wiederherstellen" imports: run this script before a backup.
 stubs/mysqldump.exe --user=$DBUSER --password=$DBPASS intrasell_daten_2 > "$DATA/intrasell_daten_2.sql"
 if mariadb -e 'USE kassa' 2>/dev/null; then
   stubs/mysqldump.exe --user=$DBUSER --password=$DBPASS kassa > "$DATA/kassa.sql"

@@ -17,8 +17,10 @@ namespace HostBeispiel
             Registrierkassa.RegistrierkassaInterface kassa = new Registrierkassa.Registrierkassa();
             Registrierkassa.Registrierkassa.BelegErstellt += (s, e) => Console.WriteLine("BelegErstellt: " + ((BelegEventArgs)e).Beleg.FortlaufendeNummer);
 
-            // Die nächste Nummer der Belegfolge: die erste, die die Kassa noch nicht kennt.
-            long nummer = 0;
+            Console.WriteLine("Kassa:    " + kassa.GetKassenidentifikationsnummer());
+            // Die nächste Nummer der Belegfolge: ab ErsteFortlaufendeNummer die erste, die die Kassa noch nicht kennt.
+            string erste = kassa.GetSetting("ErsteFortlaufendeNummer");
+            long nummer = erste != null ? Int64.Parse(erste) : 0;
             while (kassa.LadeBeleg(nummer) != null)
                 nummer++;
 

@@ -81,18 +81,13 @@ namespace Registrierkassa.Tests
             }
         }
 
-        /// <summary>Der Teil des Hosts: er hält Dumps seiner Datenbank und der Kassa in seinem Datenordner.</summary>
+        /// <summary>Der Schritt des Hosts vor einer Sicherung (README): aktuelle Dumps in seinen Datenordner.</summary>
         private static void HostSichertDatenbanken()
         {
-            var cfg = new ClassSettings();
-            foreach (string datenbank in new[] { "intrasell_daten_2", "kassa" })
+            using (var prozess = Process.Start(new ProcessStartInfo("bash", "scripts/setup.sh") { UseShellExecute = false, WorkingDirectory = Umgebung.Repo }))
             {
-                var info = new ProcessStartInfo(cfg.Read("SichernExe"), cfg.Read("SichernOptionen").Replace("kassa", datenbank)) { UseShellExecute = false, RedirectStandardOutput = true };
-                using (var prozess = Process.Start(info))
-                {
-                    File.WriteAllText(Path.Combine(Umgebung.Daten, datenbank + ".sql"), prozess.StandardOutput.ReadToEnd());
-                    prozess.WaitForExit();
-                }
+                prozess.WaitForExit();
+                Assert.Equal(0, prozess.ExitCode);
             }
         }
 
