@@ -38,7 +38,8 @@ SQL
 
 chmod +x stubs/mysqldump.exe stubs/mysql.exe
 mkdir -p "$DATA"
-if [ ! -f "$DATA/settings.txt" ]; then  # kept once laid: the Konfiguration screen writes it back
+# Kept once laid for this checkout (the Konfiguration screen writes it back); laid anew for another.
+if ! grep -qxF "SichernExe=$ROOT/stubs/mysqldump.exe" "$DATA/settings.txt" 2>/dev/null; then
 cat > "$DATA/settings.txt" <<SET
 RegKassaConnectionString=server=127.0.0.1;user id=$DBUSER;password=$DBPASS;persistsecurityinfo=True;SslMode=None;
 SichernExe=$ROOT/stubs/mysqldump.exe

@@ -1,7 +1,6 @@
 using IntraSell_DLL;
 using Registrierkassa.Forms;
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.IO.Compression;
@@ -81,22 +80,12 @@ namespace Registrierkassa.Tests
             }
         }
 
-        /// <summary>Der Schritt des Hosts vor einer Sicherung (README): aktuelle Dumps in seinen Datenordner.</summary>
-        private static void HostSichertDatenbanken()
-        {
-            using (var prozess = Process.Start(new ProcessStartInfo("bash", "scripts/setup.sh") { UseShellExecute = false, WorkingDirectory = Umgebung.Repo }))
-            {
-                prozess.WaitForExit();
-                Assert.Equal(0, prozess.ExitCode);
-            }
-        }
-
         [Fact]
         public void SicherungUndWiederherstellung()
         {
             var kassa = Umgebung.NeueKassa("ZertifikatdienstTestOnly");
             kassa.DruckeStartBeleg();
-            HostSichertDatenbanken();
+            Umgebung.Setup(); // der Schritt des Hosts vor einer Sicherung (README): aktuelle Dumps
             string sicherung = Path.Combine(Path.GetDirectoryName(Umgebung.Daten), "REGKASSA_TEST-1_q1.sql");
             kassa.QuartalSicherung(sicherung);
 

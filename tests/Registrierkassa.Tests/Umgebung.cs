@@ -29,15 +29,24 @@ namespace Registrierkassa.Tests
             Repo = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(Repo, "stubs")))
                 Repo = Path.GetDirectoryName(Repo.TrimEnd('/'));
-            string quelle = ClassSettings.GetDataPath();
             Daten = Path.Combine(Path.GetTempPath(), "regkassa-tests", "IntraSell_Net");
             if (Directory.Exists(Path.GetDirectoryName(Daten)))
                 Directory.Delete(Path.GetDirectoryName(Daten), true);
             Directory.CreateDirectory(Daten);
-            File.Copy(Path.Combine(quelle, "settings.txt"), Path.Combine(Daten, "settings.txt"));
             Environment.SetEnvironmentVariable("INTRASELL_NET", Daten);
+            Setup();
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Repo, "stubs/RegKP/bin/Debug/net48") + ":" + Environment.GetEnvironmentVariable("PATH"));
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+        }
+
+        /// <summary>scripts/setup.sh für den eigenen Datenordner: Hosteinstellungen dieses Checkouts, aktuelle Dumps des Hosts.</summary>
+        public static void Setup()
+        {
+            using (var prozess = Process.Start(new ProcessStartInfo("bash", "scripts/setup.sh") { UseShellExecute = false, WorkingDirectory = Repo }))
+            {
+                prozess.WaitForExit();
+                Assert.Equal(0, prozess.ExitCode);
+            }
         }
 
         public static void Einstellung(string name, string wert)
