@@ -42,14 +42,13 @@ namespace Registrierkassa
                 req.ContentType = "application/json";
                 req.ContentLength = encodedData.Length;
 
-                var requestStream = req.GetRequestStream();
-                requestStream.Write(encodedData, 0, encodedData.Length);
+                using (var requestStream = req.GetRequestStream())
+                    requestStream.Write(encodedData, 0, encodedData.Length);
 
-                var response = (HttpWebResponse)req.GetResponse();
-
-                var streamReader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
-
-                string wert = streamReader.ReadToEnd();
+                string wert;
+                using (var response = (HttpWebResponse)req.GetResponse())
+                using (var streamReader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                    wert = streamReader.ReadToEnd();
                 logger.Debug("Erfolgreich signiert " + wert);
 
                 if (Environment.GetEnvironmentVariable("ThrowVerbindungsfehler") != null)

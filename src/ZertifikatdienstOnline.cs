@@ -47,12 +47,13 @@ namespace Registrierkassa
                 req.Method = "POST";
                 req.ContentType = "application/json";
                 req.ContentLength = postData.Length;
-                Stream stream = req.GetRequestStream();
-                stream.Write(postData, 0, postData.Length);
+                using (Stream stream = req.GetRequestStream())
+                    stream.Write(postData, 0, postData.Length);
 
-                HttpWebResponse response = (HttpWebResponse)req.GetResponse();
-                StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
-                string retString = sr.ReadToEnd();
+                string retString;
+                using (HttpWebResponse response = (HttpWebResponse)req.GetResponse())
+                using (StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                    retString = sr.ReadToEnd();
                 logger.Debug($"Erfolgreich signiert {retString}");
 
                 // When this environment variable exists, a call that succeeded is turned into a

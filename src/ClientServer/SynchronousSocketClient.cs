@@ -36,9 +36,11 @@ namespace Registrierkassa.ClientServer
                     // Send the data through the socket.
                     int bytesSent = sender.Send(msg);
 
-                    // Receive the response from the remote device.
-                    int bytesRec = sender.Receive(bytes);
-                    String data = Encoding.ASCII.GetString(bytes, 0, bytesRec);
+                    // Receive the response from the remote device, up to the server closing the connection.
+                    int bytesRec;
+                    String data = "";
+                    while ((bytesRec = sender.Receive(bytes)) > 0)
+                        data += Encoding.ASCII.GetString(bytes, 0, bytesRec);
 
                     // Echo the response to the console.
                     Console.WriteLine("Echoed test = {0}", data);
@@ -60,6 +62,10 @@ namespace Registrierkassa.ClientServer
                 catch (Exception e)
                 {
                     Console.WriteLine("Unexpected exception : {0}", e.ToString());
+                }
+                finally
+                {
+                    sender.Close();
                 }
 
             }
@@ -142,63 +148,71 @@ namespace Registrierkassa.ClientServer
                     // Program is suspended while waiting for an incoming connection.
                     Socket handler = listener.Accept();  // for first call an handler needs to be created
                     data = null;
-
-                    // An incoming connection needs to be processed.
-                    // Read first characters available - like telnet
-                    while (true)
-                    {
-                        bytes = new Byte[1024];
-                        int bytesRec = handler.Receive(bytes);
-                        data += Encoding.ASCII.GetString(bytes, 0, bytesRec);
-                        if (bytesRec == 0 || data.IndexOf("<EOF>") > -1)
-                        {
-                            break;
-                        }
-                    }
-
-                    Console.WriteLine("Text received : {0}", data);
-                    OnServerCall(new ServerCallEventArgs(data));
-                    // Zertifizierungsdienst
-                    String sResult = "";
+                    // A connection that breaks off ends only that connection, not the server.
                     try
                     {
-                        if (data.Contains(cmd_ZertifikatdienstSecureCard_Signiere))
+                        // An incoming connection needs to be processed.
+                        // Read first characters available - like telnet
+                        while (true)
                         {
-                            string s = data.Replace(cmd_ZertifikatdienstSecureCard_Signiere, "");
-                            s = s.Replace("<EOF>", "");
-                            sResult = dienst.Signiere(s);
-                        }
-                        else if (data.Contains(cmd_ZertifikatdienstSecureCard_GetSignaturzertifikatSeriennummer))
-                        {
-                            string s = data.Replace(cmd_ZertifikatdienstSecureCard_GetSignaturzertifikatSeriennummer, "");
-                            s = data.Replace("<EOF>", "");
-                            sResult = dienst.GetSignaturzertifikatSeriennummer();
-                        }
-
-                        if (data.Contains(cmd_ZertifikatdienstServerTest_Signiere))
-                        {
-                            string s = data.Replace(cmd_ZertifikatdienstServerTest_Signiere, "");
-                            s = s.Replace("<EOF>", "");
-                            sResult = dienst2.Signiere(s);
-                        }
-                        else if (data.Contains(cmd_ZertifikatdienstServerTest_GetSignaturzertifikatSeriennummer))
-                        {
-                            string s = data.Replace(cmd_ZertifikatdienstServerTest_GetSignaturzertifikatSeriennummer, "");
-                            s = data.Replace("<EOF>", "");
-                            sResult = dienst2.GetSignaturzertifikatSeriennummer();
+                            bytes = new Byte[1024];
+                            int bytesRec = handler.Receive(bytes);
+                            data += Encoding.ASCII.GetString(bytes, 0, bytesRec);
+                            if (bytesRec == 0 || data.IndexOf("<EOF>") > -1)
+                            {
+                                break;
+                            }
                         }
 
+                        Console.WriteLine("Text received : {0}", data);
+                        OnServerCall(new ServerCallEventArgs(data));
+                        // Zertifizierungsdienst
+                        String sResult = "";
+                        try
+                        {
+                            if (data.Contains(cmd_ZertifikatdienstSecureCard_Signiere))
+                            {
+                                string s = data.Replace(cmd_ZertifikatdienstSecureCard_Signiere, "");
+                                s = s.Replace("<EOF>", "");
+                                sResult = dienst.Signiere(s);
+                            }
+                            else if (data.Contains(cmd_ZertifikatdienstSecureCard_GetSignaturzertifikatSeriennummer))
+                            {
+                                string s = data.Replace(cmd_ZertifikatdienstSecureCard_GetSignaturzertifikatSeriennummer, "");
+                                s = data.Replace("<EOF>", "");
+                                sResult = dienst.GetSignaturzertifikatSeriennummer();
+                            }
+
+                            if (data.Contains(cmd_ZertifikatdienstServerTest_Signiere))
+                            {
+                                string s = data.Replace(cmd_ZertifikatdienstServerTest_Signiere, "");
+                                s = s.Replace("<EOF>", "");
+                                sResult = dienst2.Signiere(s);
+                            }
+                            else if (data.Contains(cmd_ZertifikatdienstServerTest_GetSignaturzertifikatSeriennummer))
+                            {
+                                string s = data.Replace(cmd_ZertifikatdienstServerTest_GetSignaturzertifikatSeriennummer, "");
+                                s = data.Replace("<EOF>", "");
+                                sResult = dienst2.GetSignaturzertifikatSeriennummer();
+                            }
+
+                        }
+                        catch (Exception e)
+                        {
+                            logger.Error("Error in SynchronousSocketServer " + e.Message);       
+                        }
+                        // Reply
+                        byte[] msg = Encoding.ASCII.GetBytes(sResult);
+                        handler.Send(msg);
+
+                        handler.Shutdown(SocketShutdown.Both);
+                        handler.Close();
                     }
-                    catch (Exception e)
+                    catch (SocketException e)
                     {
-                        logger.Error("Error in SynchronousSocketServer " + e.Message);       
+                        logger.Error("Verbindung abgebrochen in SynchronousSocketServer " + e.Message);
+                        handler.Close();
                     }
-                    // Reply
-                    byte[] msg = Encoding.ASCII.GetBytes(sResult);
-                    handler.Send(msg);
-
-                    handler.Shutdown(SocketShutdown.Both);
-                    handler.Close();
                 }
 
             }
@@ -206,6 +220,7 @@ namespace Registrierkassa.ClientServer
             {
                 Console.WriteLine(e.ToString());
             }
+            listener.Close();
 
             OnServerCall(new ServerCallEventArgs("Exit"));
             Console.Read();

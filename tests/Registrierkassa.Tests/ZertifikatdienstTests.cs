@@ -2,8 +2,10 @@ using Registrierkassa.Model;
 using Registrierkassa.Signatur;
 using System;
 using System.IO;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace Registrierkassa.Tests
@@ -40,6 +42,12 @@ namespace Registrierkassa.Tests
             try
             {
                 Umgebung.WarteAufPort(11000);
+                var abbruch = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                abbruch.Connect("127.0.0.1", 11000);
+                abbruch.Send(new byte[] { 65 });
+                Thread.Sleep(200);
+                abbruch.LingerState = new LingerOption(true, 0);
+                abbruch.Close(); // die Verbindung bricht ab (RST), während der Server liest
                 Assert.Equal("123456789", kassa.GetSignaturzertifikatSeriennummer());
                 StartUndMonatsbeleg(kassa, b => new ZertifikatdienstSecureCard().Verifiziere(b.Signaturwert, b.SignaturwertUnsigniert));
             }
