@@ -75,6 +75,7 @@ namespace Registrierkassa
             {
                 logger.Error("Init", e);
                 logger.Error(e);
+                throw;
             }
         }
 
@@ -162,9 +163,9 @@ namespace Registrierkassa
                     {
                         using (QRCoder.QRCode qrCode = new QRCoder.QRCode(qrCodeData))
                         {
-                            System.Drawing.Bitmap qrCodeImage = qrCode.GetGraphic(Size);
-
-                            string base64code = BitmapToString.ConvertToString(qrCodeImage);
+                            string base64code;
+                            using (System.Drawing.Bitmap qrCodeImage = qrCode.GetGraphic(Size))
+                                base64code = BitmapToString.ConvertToString(qrCodeImage);
 
                             string targetFileName = "qrcode_AR_" + beleg.FortlaufendeNummer + ".png";
 
@@ -182,7 +183,7 @@ namespace Registrierkassa
             {
                 logger.Error("GeneriereBarcodeParagraph10 has an error");
                 logger.Error(e.Message);
-                return beleg.SignaturwertUnsigniert;
+                throw;
             }
         }
 
@@ -286,7 +287,7 @@ namespace Registrierkassa
         {
             StringBuilder DEP;
 
-            if (Properties.Settings.Default.Zertifikatdienst.Contains("ZertifikatdienstSecureCardRegKP"))
+            if (Properties.Settings.Default.Zertifikatdienst != null && Properties.Settings.Default.Zertifikatdienst.Contains("ZertifikatdienstSecureCardRegKP"))
             {
                 DEP = new StringBuilder();
                 DEP.Append(ZertifikatdienstSecureCardRegKP.executeCMD_DEP_Export());
@@ -333,12 +334,9 @@ namespace Registrierkassa
         {
             logger.Info("Prüfung DEP");
 
-            AES256 aes256 = new AES256();
-
             string aes256PassKey = speicher.GetAES265Passwort();
             if (aes256PassKey == null)
                 throw new Exception("Ein Passwort muss festgelegt werden. Das AES256 Passwort muss auch dem Finanzamt gemeldet werden.");
-            byte[] passKeyBytes = Encoding.ASCII.GetBytes(aes256PassKey);
 
             StringBuilder DEP;
             DEP = new StringBuilder("Prüfung Datenerfassungsprotokoll" + Environment.NewLine);
@@ -360,17 +358,15 @@ namespace Registrierkassa
                     var signaturwertUnsigniert = beleg.SignaturwertUnsigniert;
                     if (signaturwertUnsigniert != null)
                     {
-                        var b64Turnover = signaturwertUnsigniert.Split('_').Where(p => p.EndsWith("==")).First();
+                        var b64Turnover = signaturwertUnsigniert.Split('_').Where(p => p.EndsWith("=")).First();
 
-                        // Umsatz pruefen
-                        byte[] salt = Encoding.ASCII.GetBytes(kassa.Identifikation + beleg.FortlaufendeNummer);
-                        byte[] decryptedTurnover = aes256.AES_Decrypt(Convert.FromBase64String(b64Turnover), passKeyBytes, salt);
-                        decimal intValueTurnover = Math.Round(decimal.Parse(Encoding.ASCII.GetString(decryptedTurnover)), 2);
+                        // Umsatz pruefen: nur 8 Bytes stehen im Beleg, daher wird der Umsatzzaehler wie beim Drucken verschluesselt und verglichen
+                        string encryptedTurnover = EncryptAES256(beleg.Umsatzzaehler, kassa.Identifikation, beleg.FortlaufendeNummer);
                         decimal valueTurnover = Math.Round(beleg.Umsatzzaehler, 2);
 
-                        if (Math.Abs(intValueTurnover-valueTurnover) > 0.1M)
+                        if (encryptedTurnover != b64Turnover)
                         {
-                            DEP.Append(string.Format("Beleg {0} : Umsatzzaehler nicht korrekt {1} <> {2}.", beleg.FortlaufendeNummer, intValueTurnover, valueTurnover) + Environment.NewLine);
+                            DEP.Append(string.Format("Beleg {0} : Umsatzzaehler nicht korrekt {1} <> {2}.", beleg.FortlaufendeNummer, b64Turnover, valueTurnover) + Environment.NewLine);
                         }
                     }
 
@@ -579,10 +575,11 @@ namespace Registrierkassa
         {
             logger.Info("Starte Sicherung");
 
-            speicher.Sichern(filename);
+            if (!speicher.Sichern(filename))
+                throw new Exception("Die Sicherung ist fehlgeschlagen.");
             string sDataDir = ClassSettings.GetDataPath();
 
-            string outputFile = filename.Replace(".sql", ".gzip");
+            string outputFile = Path.ChangeExtension(filename, ".gzip");
             Zip.CreateFromDirectory(sDataDir, outputFile);
         }
 

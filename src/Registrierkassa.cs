@@ -122,10 +122,11 @@ namespace Registrierkassa
             }
             catch (Exception ex)
             {
-                // Errors are only logged, so a failed constructor still yields an object whose
-                // unassigned fields stay null.
+                // Logged and passed on: a register without its storage or certificate service
+                // could do nothing.
                 logger.Error("Init", ex);
                 logger.Error(ex);
+                throw;
             }
         }
         #endregion
@@ -188,9 +189,8 @@ namespace Registrierkassa
         public string GeneriereBarcodeParagraph10(Beleg Beleg)
         {
             logger.DebugFormat("GeneriereBarcodeParagraph10 für Beleg {0}", Beleg);
-            // Both checks run outside the try, so a missing unsigned text or a signature shorter
-            // than 50 characters reaches the caller as an exception instead of the unsigned-text
-            // fallback.
+            // A missing unsigned text or a signature shorter than 50 characters reaches the caller
+            // as an exception, like every failure below.
             if (Beleg.SignaturwertUnsigniert == null)
             {
                 throw new RegistrierKasseFehler("Beleg SignaturwertUnsigniert ist null!");
@@ -228,8 +228,6 @@ namespace Registrierkassa
                 int p2 = qrText.Split(new char[1] { '_' }).Length;
                 if (p2 != 14)
                 {
-                    // Raised inside the try, so the catch below turns it into the unsigned-text
-                    // fallback as well.
                     throw new RegistrierKasseFehler(String.Format("QR Code hat nicht das korrekte Format! Falsche Anzahl Tokens! Statt 14 wurden {0} Tokens erstellt. QR Code: {1}", p2, qrText));
                 }
                 using (QRCoder.QRCodeGenerator qrGenerator = new QRCoder.QRCodeGenerator())
@@ -238,19 +236,19 @@ namespace Registrierkassa
                 {
 
                     // The last argument draws the quiet zone border around the symbol.
-                    Bitmap bitmap = qrCode.GetGraphic(pixelsPerModule,
+                    string BarcodeAsBase64;
+                    using (Bitmap bitmap = qrCode.GetGraphic(pixelsPerModule,
                         System.Drawing.Color.Black,
                         System.Drawing.Color.White,
-                        true);
-                    string BarcodeAsBase64 = BitmapToString.ConvertToString(bitmap);
+                        true))
+                        BarcodeAsBase64 = BitmapToString.ConvertToString(bitmap);
                     // Each receipt gets its own image named by its running number, e.g. number 42
                     // gives qrcode_AR_42.png in the working directory; an existing file of that
                     // name is replaced.
                     var fileName = $"qrcode_AR_{Beleg.FortlaufendeNummer}.png";
                     if (File.Exists(fileName))
                         File.Delete(fileName);
-                    // If no qrcode.png exists in the working directory, File.Move throws and the
-                    // catch returns the unsigned text.
+                    // If no qrcode.png exists in the working directory, File.Move throws.
                     File.Move("qrcode.png", fileName);
                     // The QR payload text is returned, and callers store it in
                     // MaschinenlesbarenCodeParagraph10; the image stays on disk only.
@@ -259,10 +257,10 @@ namespace Registrierkassa
             }
             catch (Exception ex)
             {
-                // Every failure inside the try ends here, so callers receive the unsigned text,
-                // which differs from a real payload only by lacking the signature.
+                // Every failure inside the try is logged and passed on: a receipt must not get the
+                // unsigned text as its code.
                 logger.Error("GeneriereBarcodeParagraph10 has an error", ex);
-                return Beleg.SignaturwertUnsigniert;//wird zur Not auch den unsignierten Text nehmen - vielleicht schaff er es ja mit einem Retry.
+                throw;
             }
         }
 
@@ -363,7 +361,8 @@ namespace Registrierkassa
         private StringBuilder ErstelleDEPIntern()
         {
             StringBuilder DEP;
-            if (Properties.Settings.Default.Zertifikatdienst.Contains("ZertifikatdienstSecureCardRegKP"))
+            if (Properties.Settings.Default.Zertifikatdienst != null &&
+                Properties.Settings.Default.Zertifikatdienst.Contains("ZertifikatdienstSecureCardRegKP"))
             {
                 DEP = new StringBuilder();
                 DEP.Append(ZertifikatdienstSecureCardRegKP.executeCMD_DEP_Export());
@@ -398,19 +397,16 @@ namespace Registrierkassa
 
         /// <summary>
         /// Walks all logged receipts from newest to oldest and returns a report that lists only
-        /// problems. For receipts with an unsigned text it decrypts the turnover field and compares
-        /// it with the stored counter, then asks the certificate service to verify the signature; a
-        /// failure on one receipt becomes a report line and the loop continues.
+        /// problems. For receipts with an unsigned text it encrypts the stored counter again and
+        /// compares it with the turnover field, then asks the certificate service to verify the
+        /// signature; a failure on one receipt becomes a report line and the loop continues.
         /// </summary>
         public string PruefungDEP()
         {
             logger.Info("Prüfung DEP");
-            AES256 AES256 = new AES256();
             string PasswortAES256 = speicher.GetAES265Passwort();
             if (PasswortAES256 == null)
                 throw new Exception("Ein Passwort muss festgelegt werden. Das AES256 Passwort muss auch dem Finanzamt gemeldet werden.");
-            // The password string itself is taken as key bytes via ASCII.
-            byte[] KeyAES256 = Encoding.ASCII.GetBytes(PasswortAES256);
 
             StringBuilder DEP = new StringBuilder("Prüfung Datenerfassungsprotokoll" + Environment.NewLine);
             speicher.Load();
@@ -428,23 +424,19 @@ namespace Registrierkassa
                     string verifyText = Beleg.SignaturwertUnsigniert;
                     if (verifyText != null)
                     {
-                        // The turnover field is the first token ending in "=="; First throws when
-                        // none does, and the catch reports that receipt.
+                        // The turnover field is the first token ending in "=" (Base64 of 8 bytes,
+                        // ahead of the chain value); First throws when none does, and the catch
+                        // reports that receipt.
                         string AES256signierterText = verifyText.Split(new char[1] { '_' })
-                                                                .Where(p => p.EndsWith("=="))
+                                                                .Where(p => p.EndsWith("="))
                                                                 .First();
-                        // The decryption input is the ASCII register id with the running number
-                        // appended, e.g. id "K1" and number 7 give "K17".
-                        byte[] ID = Encoding.ASCII.GetBytes(Kassa.Identifikation + Beleg.FortlaufendeNummer.ToString());
-                        byte[] OriginalText = AES256.AES_Decrypt(Convert.FromBase64String(AES256signierterText), KeyAES256, ID);
-                        // Both values are rounded to cents and differences up to 0.10 pass:
-                        // decrypted 100.00 against a stored 100.05 passes, against 100.20 it is
-                        // reported.
-                        var CheckValueString = Math.Round(decimal.Parse(Encoding.ASCII.GetString(OriginalText)), 2);
+                        // The field keeps only 8 of the 16 cipher bytes, so it cannot be decrypted:
+                        // the stored counter is encrypted again as on printing and compared.
+                        var CheckValueString = EncryptAES256(Beleg.Umsatzzaehler, Kassa.Identifikation, Beleg.FortlaufendeNummer);
                         var Betragsstring = Math.Round(Beleg.Umsatzzaehler, 2);
-                        if (Math.Abs(CheckValueString - Betragsstring) > 0.1m)
+                        if (CheckValueString != AES256signierterText)
                         {
-                            DEP.Append(String.Format("Beleg {0} : Umsatzzaehler nicht korrekt {1} <> {2}.", Beleg.FortlaufendeNummer, CheckValueString, Betragsstring) + Environment.NewLine);
+                            DEP.Append(String.Format("Beleg {0} : Umsatzzaehler nicht korrekt {1} <> {2}.", Beleg.FortlaufendeNummer, AES256signierterText, Betragsstring) + Environment.NewLine);
                         }
                     }
                     // Runs even when the receipt has no unsigned text, in which case verifyText is
@@ -666,11 +658,12 @@ namespace Registrierkassa
         {
 
             logger.InfoFormat("Starte Sicherung mit Dateiname {0}", dateiname);
-            speicher.Sichern(dateiname);
+            if (!speicher.Sichern(dateiname))
+                throw new RegistrierKasseFehler(String.Format("Die Sicherung mit {0} ist fehlgeschlagen.", Properties.Settings.Default.SichernExe));
             string SourceFolderPath = IntraSell_DLL.ClassSettings.GetDataPath();
-            // The archive is written next to the backup with every ".sql" in the path replaced,
-            // e.g. q1.sql gives q1.gzip.
-            string ZipFilePath = dateiname.Replace(".sql", ".gzip");
+            // The archive is written next to the backup with the extension ".gzip", e.g. q1.sql
+            // gives q1.gzip.
+            string ZipFilePath = Path.ChangeExtension(dateiname, ".gzip");
             Zip.CreateFromDirectory(SourceFolderPath, ZipFilePath);
 
         }

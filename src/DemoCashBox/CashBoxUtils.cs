@@ -19,6 +19,8 @@ namespace Registrierkassa.DemoCashBox
         internal void putLong(long value)
         {
             byte[] bytes = BitConverter.GetBytes(value);
+            if (BitConverter.IsLittleEndian)
+                Array.Reverse(bytes); // big-endian, as a ByteBuffer writes a long
 
             for(int i=0;i<bytes.Length;i++)
             {
@@ -93,7 +95,7 @@ namespace Registrierkassa.DemoCashBox
             byte[] encryptedTurnOverValue = new byte[turnOverCounterLengthInBytes];
             System.arraycopy(encryptedTurnOver, 0, encryptedTurnOverValue, 0, turnOverCounterLengthInBytes);
 
-            String base64EncodedString = CashBoxUtils.base64Encode(encryptedTurnOver,false);
+            String base64EncodedString = CashBoxUtils.base64Encode(encryptedTurnOverValue,false);
 
             return base64EncodedString;
         }

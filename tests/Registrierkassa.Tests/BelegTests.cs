@@ -105,7 +105,7 @@ namespace Registrierkassa.Tests
             beleg.Signaturwert = new string('S', 344);
             Assert.Equal(beleg.SignaturwertUnsigniert + "_" + beleg.Signaturwert, kassa.GeneriereBarcodeParagraph10(beleg));
             beleg.SignaturwertUnsigniert = beleg.SignaturwertUnsigniert.Replace("TEST-1", "TEST_1");
-            Assert.Equal(beleg.SignaturwertUnsigniert, kassa.GeneriereBarcodeParagraph10(beleg));
+            Assert.Throws<RegistrierKasseFehler>(() => kassa.GeneriereBarcodeParagraph10(beleg));
         }
 
         [Fact]
@@ -180,7 +180,11 @@ namespace Registrierkassa.Tests
 
             string pruefung = kassa.PruefungDEP();
             Assert.StartsWith("Prüfung Datenerfassungsprotokoll", pruefung);
-            Assert.Contains("Beleg  1 kann nicht verifiziert werden", pruefung);
+            Assert.DoesNotContain("Beleg ", pruefung);
+
+            using (var sql = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mariadb", "-e \"UPDATE kassa.beleg SET Umsatzzaehler = 4 WHERE Fortlaufendenummer = 1\"") { UseShellExecute = false }))
+                sql.WaitForExit();
+            Assert.Contains("Beleg 1 : Umsatzzaehler nicht korrekt", kassa.PruefungDEP());
         }
     }
 }
