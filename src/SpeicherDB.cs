@@ -30,7 +30,7 @@ namespace Registrierkassa {
         /// Datenbank kassa wird gelöscht
         /// </summary>
         public void SpeicherFuerTestsVorbereiten() {
-            MySqlConnection con = new MySqlConnection(connectionString);
+            using MySqlConnection con = new MySqlConnection(connectionString);
 
             //Open connection
             con.Open();
@@ -49,7 +49,7 @@ namespace Registrierkassa {
         /// </summary>
         public bool InitForFirstTime()
         {
-            MySqlConnection con = new MySqlConnection(connectionString);
+            using MySqlConnection con = new MySqlConnection(connectionString);
 
             //Open connection
             con.Open();
@@ -175,8 +175,12 @@ namespace Registrierkassa {
                 connection);
             cmd.Parameters.Add(new MySqlParameter("Identifikation", Identifikation));
             connection.Open();
-            cmd.ExecuteNonQuery();
-            connection.Close();
+            try {
+                cmd.ExecuteNonQuery();
+            }
+            finally {
+                connection.Close();
+            }
         }
 
         public Model.Kassa LadeKassa(bool nurletzterbeleg) {
@@ -301,7 +305,9 @@ namespace Registrierkassa {
                     };
                  }
                 reader.Close();
-         
+                if (kassa == null)
+                    return null; // noch keine Kassa, also auch kein Protokoll
+
                 LadeProtokollIntern(kassa, true, ladeAlleBelege);
                 return kassa.Protokoll;
             }
@@ -472,7 +478,7 @@ namespace Registrierkassa {
                    "            WHERE Identifikation=@Identifikation;", connection);
                 cmd3.Parameters.Add(new MySqlParameter("Identifikation", kassa.Identifikation));
                 cmd3.Transaction = cmd.Transaction;
-                MySqlDataReader reader = cmd3.ExecuteReader();
+                using MySqlDataReader reader = cmd3.ExecuteReader(); // closed before the Rollback below
                 if (reader.Read()) {
                     decimal umsatzzählerDb = reader.GetDecimal(0);
                     if ( Math.Abs(umsatzzählerDb - kassa.Umsatzzaehler) >= 0.01m) {
@@ -587,7 +593,7 @@ namespace Registrierkassa {
 
 
         public void Dispose() {
-            connection.Dispose();
+            connection?.Dispose();
         }
         #endregion
 
@@ -600,7 +606,8 @@ namespace Registrierkassa {
         }
 
         public bool Sichern(string filename) {
-            Process pr = new Process {
+            using StreamWriter sw = new StreamWriter(filename); // opened first: a path that can't be written starts no dump
+            using Process pr = new Process {
                 StartInfo = new ProcessStartInfo {
                     FileName = Properties.Settings.Default.SichernExe,
                     Arguments = Properties.Settings.Default.SichernOptionen,
@@ -610,14 +617,14 @@ namespace Registrierkassa {
                 }
             };
             pr.Start();
-            StreamWriter sw = new StreamWriter(filename);
             while (!pr.StandardOutput.EndOfStream) {
                 string line = pr.StandardOutput.ReadLine();
                 sw.WriteLine(line);
             }
             sw.Close();
 
-            return true;
+            pr.WaitForExit();
+            return pr.ExitCode == 0;
         }
 
         public bool Wiederherstellen(string pfad) {
@@ -657,12 +664,17 @@ namespace Registrierkassa {
         private void RunSql(string sql) {
             MySqlCommand cmd = new MySqlCommand(sql, connection);
             connection.Open();
-            cmd.ExecuteNonQuery();
-            connection.Close();
+            try {
+                cmd.ExecuteNonQuery();
+            }
+            finally {
+                connection.Close();
+            }
         }
 
         private void SQLImport(string dateiname, string datenbank) {
-            Process pr = new Process {
+            using StreamReader sr = new StreamReader(dateiname); // opened first: a missing dump starts no import
+            using Process pr = new Process {
                 StartInfo = new ProcessStartInfo {
                     FileName = Properties.Settings.Default.SichernExe.Replace("mysqldump.exe", "mysql.exe"),
                     Arguments = Properties.Settings.Default.SichernOptionen.Replace(databasename, datenbank),
@@ -675,7 +687,6 @@ namespace Registrierkassa {
 
             pr.Start();
 
-            StreamReader sr = new StreamReader(dateiname);
             while (!sr.EndOfStream) {
                 string line = sr.ReadLine();
                 pr.StandardInput.WriteLine(line);
@@ -684,6 +695,8 @@ namespace Registrierkassa {
 
             pr.StandardInput.Close();
             pr.WaitForExit();
+            if (pr.ExitCode != 0)
+                throw new RegistrierKasseFehler(String.Format("Der Import von {0} ist fehlgeschlagen.", dateiname));
             pr.Dispose();
          }
 

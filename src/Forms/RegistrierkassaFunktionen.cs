@@ -99,15 +99,16 @@ namespace Registrierkassa.Forms
                     labelStatus.Text = "OFFLINE";
                 }
 
-                btnDruckeStartbeleg.Enabled = kassa != null && ((Registrierkassa)kassa).LeseUmsatzzaehler() == 0;
-                btnDruckeMonatsbeleg.Enabled = kassa != null && ((Registrierkassa)kassa).LeseUmsatzzaehler() >= 0;
-                buttonExportDEP.Enabled = kassa != null && ((Registrierkassa)kassa).LeseUmsatzzaehler() > 0;
+                btnDruckeStartbeleg.Enabled = kassaIdentOk && ((Registrierkassa)kassa).LeseUmsatzzaehler() == 0;
+                btnDruckeMonatsbeleg.Enabled = kassaIdentOk && ((Registrierkassa)kassa).LeseUmsatzzaehler() >= 0;
+                buttonExportDEP.Enabled = kassaIdentOk && ((Registrierkassa)kassa).LeseUmsatzzaehler() > 0;
                 btnDruckeProtokoll.Enabled = buttonExportDEP.Enabled;
                 buttonWiederherstellen.Enabled = true;
 
             }
             catch (Exception ex)
             {
+                logger.Error("ControlsAktivieren", ex);
             }
         }
 
@@ -374,8 +375,8 @@ namespace Registrierkassa.Forms
         {
             try
             {
-                string cfg = "RegKassaConnectionString = " + Properties.Settings.Default.RegKassaConnectionString;
-                cfg += "SichernOptionen = " + Properties.Settings.Default.SichernOptionen;
+                string cfg = "RegKassaConnectionString = " + Properties.Settings.Default.RegKassaConnectionString + Environment.NewLine;
+                cfg += "SichernOptionen = " + Properties.Settings.Default.SichernOptionen + Environment.NewLine;
                 cfg += "Zertifikatdienst = " + Properties.Settings.Default.Zertifikatdienst;
                 textBoxAusgabe.Text = cfg;
                 Properties.Settings.Default.Save();
@@ -390,6 +391,9 @@ namespace Registrierkassa.Forms
         }
         private void comboBoxZertifikatsdienst_SelectedIndexChanged(object sender, EventArgs e)
         {
+            // LoadSettings shows the current service here, which is no change.
+            if (comboBoxZertifikatdienst.Text == Properties.Settings.Default.Zertifikatdienst)
+                return;
             try
             {
                 Properties.Settings.Default.Zertifikatdienst = comboBoxZertifikatdienst.Text;
@@ -462,13 +466,20 @@ namespace Registrierkassa.Forms
         private void logFileToolStripMenuItem_Click(object sender, EventArgs e)
         {
             String name = "log.txt";
-            using (FileStream fileStream = new FileStream(name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            try
             {
-                using (StreamReader streamReader = new StreamReader(fileStream))
+                using (FileStream fileStream = new FileStream(name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
-                    string result = streamReader.ReadToEnd();
-                    textBoxAusgabe.Text = result;
+                    using (StreamReader streamReader = new StreamReader(fileStream))
+                    {
+                        string result = streamReader.ReadToEnd();
+                        textBoxAusgabe.Text = result;
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                ShowException(ex);
             }
         }
 
@@ -856,7 +867,6 @@ namespace Registrierkassa.Forms
             this.linkLabelAESKey.TabStop = true;
             this.linkLabelAESKey.Text = "Key Tool";
             this.linkLabelAESKey.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabelAESKey_LinkClicked);
-            this.linkLabelAESKey.Click += new System.EventHandler(this.linkLabelAESKey_Click);
             // 
             // label2
             // 

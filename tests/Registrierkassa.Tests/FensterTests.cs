@@ -32,6 +32,8 @@ namespace Registrierkassa.Tests
             {
                 Assert.Contains(dialoge.Texte, t => t.Contains("Die Kassa konnte erfolgreich Initialisiert werden"));
                 Assert.Equal("OFFLINE", Text(fenster, "labelStatus"));
+                Assert.False(((Button)Dialoge.Feld(fenster, "btnDruckeStartbeleg")).Enabled);
+                Assert.False(((Button)Dialoge.Feld(fenster, "btnDruckeMonatsbeleg")).Enabled);
 
                 ((TextBox)Dialoge.Feld(fenster, "textBoxKassaIdentifikationsnummer")).Text = "FENSTER-1";
                 Dialoge.Klick(fenster, "btnIdentifikationsBestaetigen_Click");
