@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using Registrierkassa.Signatur;
 
 namespace Registrierkassa.DemoCashBox
@@ -64,7 +65,7 @@ namespace Registrierkassa.DemoCashBox
             else
             {
                 byte[] result = new byte[numberOfBytesFor2ComplementRepresentation];
-                System.arraycopy(values, 8 - numberOfBytesFor2ComplementRepresentation, result, 0, numberOfBytesFor2ComplementRepresentation);
+                Array.Copy(values, 8 - numberOfBytesFor2ComplementRepresentation, result, 0, numberOfBytesFor2ComplementRepresentation);
                 return result;
             }
         }
@@ -87,13 +88,13 @@ namespace Registrierkassa.DemoCashBox
             byteBuffer.putLong(turnoverCounter);
             byte[] turnOverBytes = byteBuffer.array();
             byte[] tmpArray = CashBoxUtils.get2ComplementRepForLong(turnoverCounter, turnOverCounterLengthInBytes);
-            System.arraycopy(tmpArray, 0, turnOverBytes, 0, tmpArray.Length);
+            Array.Copy(tmpArray, 0, turnOverBytes, 0, tmpArray.Length);
 
             AES256 aes256 = new AES256(); 
-            byte[] symKeyBinary = global::System.Text.Encoding.ASCII.GetBytes(symmetricKey);
+            byte[] symKeyBinary = Encoding.ASCII.GetBytes(symmetricKey);
             byte[] encryptedTurnOver = aes256.AES_Encrypt(turnOverBytes, symKeyBinary, initValue);
             byte[] encryptedTurnOverValue = new byte[turnOverCounterLengthInBytes];
-            System.arraycopy(encryptedTurnOver, 0, encryptedTurnOverValue, 0, turnOverCounterLengthInBytes);
+            Array.Copy(encryptedTurnOver, 0, encryptedTurnOverValue, 0, turnOverCounterLengthInBytes);
 
             String base64EncodedString = CashBoxUtils.base64Encode(encryptedTurnOverValue,false);
 
@@ -108,7 +109,7 @@ namespace Registrierkassa.DemoCashBox
             string msgHashConcatenationString = cashBoxIDUTF8String + receiptIdentifierUTF8String;
             byte[] concatenatedHashValue = Signatur.SHA256.ComputeHash(msgHashConcatenationString);
             byte[] first16Bytes = new byte[16];
-            System.arraycopy(concatenatedHashValue, 0, first16Bytes, 0, 16);
+            Array.Copy(concatenatedHashValue, 0, first16Bytes, 0, 16);
             return CryptoUtil.encryptCTR(first16Bytes, turnoverCounter, turnOverCounterAESKey, turnOverCounterLengthInBytes);
         }
 
@@ -117,19 +118,8 @@ namespace Registrierkassa.DemoCashBox
             string msgHashConcatenationString = cashBoxIDUTF8String + receiptIdentifierUTF8String;
             byte[] concatenatedHashValue = Signatur.SHA256.ComputeHash(msgHashConcatenationString);
             byte[] first16Bytes = new byte[16];
-            System.arraycopy(concatenatedHashValue, 0, first16Bytes, 0, 16);
+            Array.Copy(concatenatedHashValue, 0, first16Bytes, 0, 16);
             return first16Bytes;
-        }
-    }
-
-    class System
-    {
-        internal static void arraycopy(byte[] src, int srcPos, byte[] dest, int destPos, int numberOfBytesFor2ComplementRepresentation)
-        {
-            for(int i=0;i< numberOfBytesFor2ComplementRepresentation;i++)
-            {
-                dest[destPos + i] = src[srcPos + i];
-            }
         }
     }
 }
