@@ -334,7 +334,7 @@ namespace Registrierkassa
         {
             logger.Info("Prüfung DEP");
 
-            string aes256PassKey = speicher.GetAES265Passwort();
+            string aes256PassKey = speicher.GetAES256Passwort();
             if (aes256PassKey == null)
                 throw new Exception("Ein Passwort muss festgelegt werden. Das AES256 Passwort muss auch dem Finanzamt gemeldet werden.");
 
@@ -487,7 +487,7 @@ namespace Registrierkassa
         {
             int iUmsatzzahler = (int)(umsatzzaehler * 100);
 
-            string aes = speicher.GetAES265Passwort();
+            string aes = speicher.GetAES256Passwort();
             string TurnOverCounterCryptoB64_string = "";
 
             logger.Debug(string.Format("EncryptAES256 Umsatzzähler {0}", umsatzzaehler));
@@ -519,7 +519,7 @@ namespace Registrierkassa
             speicher.Load();
             AES256 aes256 = new AES256();
 
-            string aes256PassKey = speicher.GetAES265Passwort();
+            string aes256PassKey = speicher.GetAES256Passwort();
             if (string.IsNullOrWhiteSpace(aes256PassKey))
                 throw new Exception("Ein AES256 Passwort muss festgelegt werden. Das AES256 Passwort muss beim Finanzamt gemeldet werden.");
 
@@ -606,14 +606,14 @@ namespace Registrierkassa
         {
             logger.Info("AES256PasswortFestlegen");
             speicher.Load();
-            speicher.AES265PasswortFestlegen(pass);
+            speicher.AES256PasswortFestlegen(pass);
             speicher.Save();
         }
 
         public String GetAES256Passwort()
         {
             logger.Info("GetAES256Passwort");
-            return speicher.GetAES265Passwort();
+            return speicher.GetAES256Passwort();
         }
 
         /// <summary>

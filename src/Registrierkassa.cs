@@ -404,7 +404,7 @@ namespace Registrierkassa
         public string PruefungDEP()
         {
             logger.Info("Prüfung DEP");
-            string PasswortAES256 = speicher.GetAES265Passwort();
+            string PasswortAES256 = speicher.GetAES256Passwort();
             if (PasswortAES256 == null)
                 throw new Exception("Ein Passwort muss festgelegt werden. Das AES256 Passwort muss auch dem Finanzamt gemeldet werden.");
 
@@ -585,7 +585,7 @@ namespace Registrierkassa
             // counter above 21,474,836.47 makes the decimal-to-Int32 conversion throw
             // OverflowException before the checks below.
             Int32 iKassenStand = (Int32)(umsatzzaehler * 100);
-            string sBASE64_AES_KEY = speicher.GetAES265Passwort();
+            string sBASE64_AES_KEY = speicher.GetAES256Passwort();
             string turnoverEncrypted = "";
             if (umsatzzaehler < 0)
                 throw new RegistrierKasseFehler(String.Format("Der Umsatzzähler muss eine positive Zahl sein. Aktuell {0}", umsatzzaehler));
@@ -611,7 +611,7 @@ namespace Registrierkassa
             if (umsatzzaehler < 0) throw new RegistrierKasseFehler(String.Format("Der Umsatzzähler muss eine positive Zahl sein. Aktuell {0}", umsatzzaehler));
             speicher.Load();
             AES256 AES256 = new AES256();
-            string PasswortAES256 = speicher.GetAES265Passwort();
+            string PasswortAES256 = speicher.GetAES256Passwort();
             if (String.IsNullOrWhiteSpace(PasswortAES256))
                 throw new RegistrierKasseFehler("Ein AES256 Passwort muss festgelegt werden. Das AES256 Passwort muss beim Finanzamt gemeldet werden.");
             // The stored password is Base64-decoded into the key bytes, so the setting must hold
@@ -687,14 +687,14 @@ namespace Registrierkassa
             // Load before and Save after persist the key at once; EncryptAES256 expects Base64
             // text here.
             speicher.Load();
-            speicher.AES265PasswortFestlegen(pass);
+            speicher.AES256PasswortFestlegen(pass);
             speicher.Save();
         }
 
         public string GetAES256Passwort()
         {
             logger.Debug("GetAES256Passwort");
-            return speicher.GetAES265Passwort();
+            return speicher.GetAES256Passwort();
         }
 
         public decimal LeseUmsatzzaehler()

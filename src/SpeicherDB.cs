@@ -597,11 +597,11 @@ namespace Registrierkassa {
         }
         #endregion
 
-      public void AES265PasswortFestlegen(string pass) {
+      public void AES256PasswortFestlegen(string pass) {
             SetSetting("AES265Passwort", pass);
         }
 
-        public string GetAES265Passwort() {
+        public string GetAES256Passwort() {
             return GetSetting("AES265Passwort");
         }
 

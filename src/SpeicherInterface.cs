@@ -10,8 +10,8 @@ namespace Registrierkassa
 		void Save();
 		void KassaIdentifikationFestlegen(string Identifikation);
 		Kassa LadeKassa(bool ladeAlleBelege);
-		void AES265PasswortFestlegen(string pass);
-		string GetAES265Passwort();
+		void AES256PasswortFestlegen(string pass);
+		string GetAES256Passwort();
 		void BelegEinfuegen(Kassa kassa, Protokoll protokoll, Beleg beleg);
 		void ProtokollEinfuegen(Kassa kassa, Protokoll protokoll);
 		void SpeicherFuerTestsVorbereiten();
