@@ -225,10 +225,10 @@ namespace Registrierkassa
                 // token, "R1-AT1", register id, number, date, encrypted turnover, certificate
                 // serial, chain value and signature, 14 tokens leave exactly five for the turnover
                 // list, and any extra "_" inside a field changes the count.
-                int p2 = qrText.Split(new char[1] { '_' }).Length;
-                if (p2 != 14)
+                int anzahlTokens = qrText.Split(new char[1] { '_' }).Length;
+                if (anzahlTokens != 14)
                 {
-                    throw new RegistrierKasseFehler(String.Format("QR Code hat nicht das korrekte Format! Falsche Anzahl Tokens! Statt 14 wurden {0} Tokens erstellt. QR Code: {1}", p2, qrText));
+                    throw new RegistrierKasseFehler(String.Format("QR Code hat nicht das korrekte Format! Falsche Anzahl Tokens! Statt 14 wurden {0} Tokens erstellt. QR Code: {1}", anzahlTokens, qrText));
                 }
                 using (QRCoder.QRCodeGenerator qrGenerator = new QRCoder.QRCodeGenerator())
                 using (QRCoder.QRCodeData qrCodeData = qrGenerator.CreateQrCode(qrText, errorCorrectionLevel, false, false)) // text == text-encoded as ISO-8859-1 {ISO/IEC 8859-1}
@@ -414,10 +414,10 @@ namespace Registrierkassa
             Protokoll Protokoll = speicher.LadeProtokoll(true);
             DEP.Append("Datum " + DateTime.Now.ToString() + Environment.NewLine);
             DEP.Append("Umsatzzaehler " + Kassa.Umsatzzaehler.ToString() + Environment.NewLine);
-            List<Beleg> aList = Protokoll.GetBelege();
-            for (int i = aList.Count - 1; i >= 0; i--)  // each backwards, from max index to 0
+            List<Beleg> Belege = Protokoll.GetBelege();
+            for (int i = Belege.Count - 1; i >= 0; i--)  // each backwards, from max index to 0
             {
-                Beleg Beleg = aList[i];
+                Beleg Beleg = Belege[i];
                 try
                 {
                     string Signaturwert = Beleg.Signaturwert;
@@ -427,16 +427,16 @@ namespace Registrierkassa
                         // The turnover field is the first token ending in "=" (Base64 of 8 bytes,
                         // ahead of the chain value); First throws when none does, and the catch
                         // reports that receipt.
-                        string AES256signierterText = verifyText.Split(new char[1] { '_' })
+                        string AES256verschluesselterText = verifyText.Split(new char[1] { '_' })
                                                                 .Where(p => p.EndsWith("="))
                                                                 .First();
                         // The field keeps only 8 of the 16 cipher bytes, so it cannot be decrypted:
                         // the stored counter is encrypted again as on printing and compared.
                         var CheckValueString = EncryptAES256(Beleg.Umsatzzaehler, Kassa.Identifikation, Beleg.FortlaufendeNummer);
-                        var Betragsstring = Math.Round(Beleg.Umsatzzaehler, 2);
-                        if (CheckValueString != AES256signierterText)
+                        var Betrag = Math.Round(Beleg.Umsatzzaehler, 2);
+                        if (CheckValueString != AES256verschluesselterText)
                         {
-                            DEP.Append(String.Format("Beleg {0} : Umsatzzaehler nicht korrekt {1} <> {2}.", Beleg.FortlaufendeNummer, AES256signierterText, Betragsstring) + Environment.NewLine);
+                            DEP.Append(String.Format("Beleg {0} : Umsatzzaehler nicht korrekt {1} <> {2}.", Beleg.FortlaufendeNummer, AES256verschluesselterText, Betrag) + Environment.NewLine);
                         }
                     }
                     // Runs even when the receipt has no unsigned text, in which case verifyText is
@@ -452,8 +452,7 @@ namespace Registrierkassa
             }
             DEP.Append("Datenerfassungsprotokoll Ende" + Environment.NewLine);
             speicher.Save();
-            string ReturnValue = DEP.ToString();
-            return ReturnValue;
+            return DEP.ToString();
         }
 
         /// <summary>
@@ -466,7 +465,7 @@ namespace Registrierkassa
         {
             logger.Info("DruckeStartbeleg");
             speicher.Load();
-            string Monatsbeleg = "Startbeleg";
+            string Startbeleg = "Startbeleg";
 
             // The start number comes from the setting written by FortlaufendeNummerFestlegen and
             // defaults to 0; a non-numeric value makes Int64.Parse throw.
@@ -477,7 +476,7 @@ namespace Registrierkassa
                 ersteFortlaufendeNummer = Int64.Parse(ersteFortlaufendeNummerString);
             }
             // "Startbeleg" serves as both position text and remark.
-            Beleg beleg = DruckeBeleg0(ersteFortlaufendeNummer, Monatsbeleg, Monatsbeleg);
+            Beleg beleg = DruckeBeleg0(ersteFortlaufendeNummer, Startbeleg, Startbeleg);
             return beleg;
         }
 
@@ -625,9 +624,9 @@ namespace Registrierkassa
             byte[] EncryptedText = AES256.AES_Encrypt_ECB(OriginalText, KeyAES256, ID);
             // Decrypting right away and comparing makes a key or cipher problem throw here instead
             // of producing a field that cannot be read back.
-            byte[] DEBUGtext = AES256.AES_Decrypt_ECB(EncryptedText, KeyAES256, ID);
-            if (!Encoding.ASCII.GetString(OriginalText).Equals(Encoding.ASCII.GetString(DEBUGtext)))
-                throw new RegistrierKasseFehler(String.Format("Decodieren ist nicht möglich. Bitte den Programmhersteller kontaktieren. I='{0}', O='{1}'", Encoding.ASCII.GetString(OriginalText), Encoding.ASCII.GetString(DEBUGtext)));
+            byte[] EntschluesselterText = AES256.AES_Decrypt_ECB(EncryptedText, KeyAES256, ID);
+            if (!Encoding.ASCII.GetString(OriginalText).Equals(Encoding.ASCII.GetString(EntschluesselterText)))
+                throw new RegistrierKasseFehler(String.Format("Decodieren ist nicht möglich. Bitte den Programmhersteller kontaktieren. I='{0}', O='{1}'", Encoding.ASCII.GetString(OriginalText), Encoding.ASCII.GetString(EntschluesselterText)));
             // Only the first 8 cipher bytes are kept and Base64-encoded as the receipt's turnover
             // field.
             byte[] EncryptedTextCut = new byte[8];
@@ -644,12 +643,12 @@ namespace Registrierkassa
             speicher.Load();
             // The position text is "Schlussbeleg" but the remark is "Testbeleg", so
             // FortlaufendeNummerFestlegen does not accept this receipt as a closing month receipt.
-            string Monatsbeleg = "Schlussbeleg";
+            string Schlussbeleg = "Schlussbeleg";
             Kassa Kasse = speicher.LadeKassa(true);
             long FortlaufendeNummer = Kasse.GetLetzterBeleg().FortlaufendeNummer + 1;
             // Saved before printing; DruckeBeleg reloads storage itself.
             speicher.Save();
-            Beleg beleg = DruckeBeleg0(FortlaufendeNummer, Monatsbeleg, "Testbeleg");
+            Beleg beleg = DruckeBeleg0(FortlaufendeNummer, Schlussbeleg, "Testbeleg");
 
             return beleg;
         }
