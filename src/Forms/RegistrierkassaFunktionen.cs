@@ -75,7 +75,7 @@ namespace Registrierkassa.Forms
         {
             try
             {
-                string testAESPasswort = ((Registrierkassa)kassa).GetAES256Passwort();
+                string testAESPasswort = kassa.GetAES256Passwort();
                 bool kassaIdentOk = kassa.GetKassenidentifikationsnummer() != null && testAESPasswort != null && kassa.GetSignaturzertifikatSeriennummer() != null;
                 btnDruckeStartbeleg.Enabled = kassaIdentOk;
                 btnDruckeProtokoll.Enabled = kassaIdentOk;
@@ -99,9 +99,9 @@ namespace Registrierkassa.Forms
                     labelStatus.Text = "OFFLINE";
                 }
 
-                btnDruckeStartbeleg.Enabled = kassaIdentOk && ((Registrierkassa)kassa).LeseUmsatzzaehler() == 0;
-                btnDruckeMonatsbeleg.Enabled = kassaIdentOk && ((Registrierkassa)kassa).LeseUmsatzzaehler() >= 0;
-                buttonExportDEP.Enabled = kassaIdentOk && ((Registrierkassa)kassa).LeseUmsatzzaehler() > 0;
+                btnDruckeStartbeleg.Enabled = kassaIdentOk && kassa.LeseUmsatzzaehler() == 0;
+                btnDruckeMonatsbeleg.Enabled = kassaIdentOk && kassa.LeseUmsatzzaehler() >= 0;
+                buttonExportDEP.Enabled = kassaIdentOk && kassa.LeseUmsatzzaehler() > 0;
                 btnDruckeProtokoll.Enabled = buttonExportDEP.Enabled;
                 buttonWiederherstellen.Enabled = true;
 
@@ -135,7 +135,7 @@ namespace Registrierkassa.Forms
                     btnIdentifikationsBestaetigen.Enabled = true;
                     textBoxKassaIdentifikationsnummer.Enabled = true;
                     textBoxKassaIdentifikationsnummer.Text = "Bitte eine Eindeutige Nummer festlegen!"; 
-                    if (((Registrierkassa)kassa).InitForFirstTime()) System.Windows.Forms.MessageBox.Show("Die Kassa konnte erfolgreich Initialisiert werden. Eine Initialisierung für Finanzamt muss noch durchgeführt werden.", "Erfolg", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    if (kassa.InitForFirstTime()) System.Windows.Forms.MessageBox.Show("Die Kassa konnte erfolgreich Initialisiert werden. Eine Initialisierung für Finanzamt muss noch durchgeführt werden.", "Erfolg", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     
                 }
                 textBoxAESPasswort.Text = kassa.GetAES256Passwort();
@@ -203,7 +203,7 @@ namespace Registrierkassa.Forms
             {
                 if (MessageBox.Show("Der  Kasse  muss  eine  unternehmensweit  eindeutige  Kassenidentifikationsnummer, \r\ndie über FinanzOnline gemeldet werden muss, zugeordnet werden können.", "Finanzamt gemeldet?", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                 {
-                    ((Registrierkassa)kassa).KassaIdentifikationFestlegen(textBoxKassaIdentifikationsnummer.Text);
+                    kassa.KassaIdentifikationFestlegen(textBoxKassaIdentifikationsnummer.Text);
                     ControlsAktivieren();
                 }
             }
@@ -239,7 +239,7 @@ namespace Registrierkassa.Forms
                 }
                 if (MessageBox.Show("Das Paswort muss beim Finanzamt gemeldet werden.", "Finanzamt gemeldet?", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                 {
-                    ((Registrierkassa)kassa).AES256PasswortFestlegen(textBoxAESPasswort.Text);
+                    kassa.AES256PasswortFestlegen(textBoxAESPasswort.Text);
                     ControlsAktivieren();
                 }
             }
@@ -308,7 +308,7 @@ namespace Registrierkassa.Forms
             try
             {
                 FolderBrowserDialog fd = new FolderBrowserDialog();
-                DialogResult selectFolder = fd.ShowDialog();
+                fd.ShowDialog();
                 if (!String.IsNullOrWhiteSpace(fd.SelectedPath))
                 {
                     string dep_path = Path.Combine(fd.SelectedPath, "DEP_" + kassa.GetKassenidentifikationsnummer() + "_" + DateTime.Now.ToString().Replace(":", "_").Replace(".", "_") + ".dep");
@@ -358,7 +358,7 @@ namespace Registrierkassa.Forms
             try
             {
                 FolderBrowserDialog fd = new FolderBrowserDialog();
-                DialogResult selectFolder = fd.ShowDialog();
+                fd.ShowDialog();
                 if (!String.IsNullOrWhiteSpace(fd.SelectedPath))
                 {
                     string sicherung_path = Path.Combine(fd.SelectedPath, "REGKASSA_" + kassa.GetKassenidentifikationsnummer() + "_" + DateTime.Now.ToString().Replace(":", "_").Replace(".", "_") + ".sql");
@@ -519,7 +519,7 @@ namespace Registrierkassa.Forms
             try
             {
                 OpenFileDialog fn = new OpenFileDialog();
-                DialogResult selectFolder = fn.ShowDialog();
+                fn.ShowDialog();
                 if (!String.IsNullOrWhiteSpace(fn.FileName))
                 {
                     string wiederherstellungs_path = fn.FileName;
