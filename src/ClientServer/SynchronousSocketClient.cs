@@ -34,7 +34,7 @@ namespace Registrierkassa.ClientServer
                     byte[] msg = Encoding.ASCII.GetBytes(command + "<EOF>");
 
                     // Send the data through the socket.
-                    int bytesSent = sender.Send(msg);
+                    sender.Send(msg);
 
                     // Receive the response from the remote device, up to the server closing the connection.
                     int bytesRec;
@@ -119,11 +119,11 @@ namespace Registrierkassa.ClientServer
         public void StartListening()
         {
             ZertifikatdienstInterface dienst;
-            if (useOnlyTestZertifikatdienst == true)
+            if (useOnlyTestZertifikatdienst)
                 dienst = new ZertifikatdienstTestOnly();
             else
                 dienst = new ZertifikatdienstSecureCard();
-            ZertifikatdienstInterface dienst2 = new ZertifikatdienstTestOnly();
+            ZertifikatdienstInterface testDienst = new ZertifikatdienstTestOnly();
 
             // Data buffer for incoming data.
             byte[] bytes = new Byte[1024];
@@ -178,8 +178,6 @@ namespace Registrierkassa.ClientServer
                             }
                             else if (data.Contains(cmd_ZertifikatdienstSecureCard_GetSignaturzertifikatSeriennummer))
                             {
-                                string s = data.Replace(cmd_ZertifikatdienstSecureCard_GetSignaturzertifikatSeriennummer, "");
-                                s = data.Replace("<EOF>", "");
                                 sResult = dienst.GetSignaturzertifikatSeriennummer();
                             }
 
@@ -187,13 +185,11 @@ namespace Registrierkassa.ClientServer
                             {
                                 string s = data.Replace(cmd_ZertifikatdienstServerTest_Signiere, "");
                                 s = s.Replace("<EOF>", "");
-                                sResult = dienst2.Signiere(s);
+                                sResult = testDienst.Signiere(s);
                             }
                             else if (data.Contains(cmd_ZertifikatdienstServerTest_GetSignaturzertifikatSeriennummer))
                             {
-                                string s = data.Replace(cmd_ZertifikatdienstServerTest_GetSignaturzertifikatSeriennummer, "");
-                                s = data.Replace("<EOF>", "");
-                                sResult = dienst2.GetSignaturzertifikatSeriennummer();
+                                sResult = testDienst.GetSignaturzertifikatSeriennummer();
                             }
 
                         }
