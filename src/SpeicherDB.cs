@@ -697,7 +697,6 @@ namespace Registrierkassa {
             pr.WaitForExit();
             if (pr.ExitCode != 0)
                 throw new RegistrierKasseFehler(String.Format("Der Import von {0} ist fehlgeschlagen.", dateiname));
-            pr.Dispose();
          }
 
 

@@ -46,7 +46,6 @@ namespace Registrierkassa.ClientServer
                     Console.WriteLine("Echoed test = {0}", data);
 
                     sender.Shutdown(SocketShutdown.Both);
-                    sender.Close();
 
                     return data;
 
